@@ -60,7 +60,7 @@ public class AF_TaxTerminal : BaseUnityPlugin
 
     internal void Unpatch()
     {
-        Harmony?.UnpatchSelf();
+        Harmony?.UnpatchAll(Harmony.Id);
     }
 
     private void Update() { }
