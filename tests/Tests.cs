@@ -130,7 +130,7 @@ public class JobTests
         string screen = Play("config MaxOrders 1", "client", "money 20", "level", "look", "interact", "click Gun", "yes");
         Assert.Contains("money $16K\n* Ordered Gun ($4K) (green)", screen);
         Assert.Contains("ORDERS 1/1\n    Gun", screen);
-        // The client keeps the limit that the master sent last.
+        // The client keeps the master's last limit.
         Assert.DoesNotContain("Confirm", Play("config MaxOrders 5", "click Drone"));
         Assert.Contains("money $20K", Play("click Cancel", "yes"));
         Assert.Contains("ORDERS 0/5\n    No orders", Play("frames 1"));
@@ -145,7 +145,6 @@ public class JobTests
         Assert.Contains("ORDERS 0/3", Play("esc", "lang fr", "interact"));
     }
 
-    // The rules that the jobs rest on.
     [Fact]
     public void TryOrder_RefusesOverTheLimitsAndWithoutMoney()
     {

@@ -58,7 +58,7 @@ internal static class DeliveryManager
         return true;
     }
 
-    /// <summary>An order that is no longer listed (already cancelled or delivered) refunds nothing.</summary>
+    /// <summary>An order no longer listed refunds nothing.</summary>
     internal static void Cancel(Order order)
     {
         if (!Orders.Remove(order)) return;

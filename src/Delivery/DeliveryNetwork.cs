@@ -49,8 +49,7 @@ internal class DeliveryNetwork : MonoBehaviour, IOnEventCallback
                 Item? item = DeliveryManager.FindItem((string)data!);
                 if (item == null) return;
                 bool ok = DeliveryManager.TryOrder(item, out string msg);
-                // The answer goes to the requesting client only.
-                Send(ResultCode, new object[] { msg, ok }, ReceiverGroup.Others, new[] { photonEvent.Sender });
+                Send(ResultCode, new object[] { msg, ok }, ReceiverGroup.Others, new[] { photonEvent.Sender }); // to the sender only
                 break;
             case CancelCode:
                 object[] cancel = (object[])data!;
