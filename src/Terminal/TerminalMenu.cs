@@ -63,11 +63,11 @@ internal static class TerminalMenu
         // here.
         if (!DeliveryManager.CanOrder(item, out string reason)) return;
         int fee = DeliveryManager.GetFee(item);
-        // Holds current money. The dialog shows it and the balance after the fee, e.g. 20 with fee
-        // 7 gives "$20K > $13K".
-        int after = SemiFunc.StatGetRunCurrency();
+        // The dialog shows current money and the balance after the fee, e.g. 20 with fee 7 gives
+        // "$20K > $13K".
+        int money = SemiFunc.StatGetRunCurrency();
         string content = Texts.Get("ConfirmBody",
-            DeliveryManager.GetName(item), fee, after, after - fee);
+            DeliveryManager.GetName(item), fee, money, money - fee);
         OpenConfirm(Texts.Get("ConfirmTitle"), content, () => OnConfirm(item));
     }
 
