@@ -179,7 +179,7 @@ internal static class TerminalMenu
         // that frame.
         Vector2 pos = page.menuPage.originalPosition
             + Vector2.up * (rt.rect.height + page.rectTransform.rect.height);
-        rt.localPosition = (Vector3)pos;
+        rt.localPosition = pos;
 
         if (group != null) group.alpha = 1f;
     }
