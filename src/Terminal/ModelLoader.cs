@@ -92,7 +92,7 @@ internal static class ModelLoader
 
         Mesh mesh = new Mesh { name = name, hideFlags = HideFlags.DontUnloadUnusedAsset };
         // 16-bit indices cannot address more than 65535 vertices.
-        if (pos.Count > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+        if (pos.Count > ushort.MaxValue) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         mesh.SetVertices(pos);
         mesh.SetUVs(0, uv);
         mesh.SetNormals(nrm);
