@@ -63,13 +63,13 @@ internal static class ModelLoader
                 case "v":
                     // X is negated to turn OBJ's right-handed coordinates into Unity's left-handed
                     // ones. Normals get the same flip.
-                    srcPos.Add(new Vector3(-F(t[1]), F(t[2]), F(t[3])));
+                    srcPos.Add(new Vector3(-ParseFloat(t[1]), ParseFloat(t[2]), ParseFloat(t[3])));
                     break;
                 case "vn":
-                    srcNrm.Add(new Vector3(-F(t[1]), F(t[2]), F(t[3])));
+                    srcNrm.Add(new Vector3(-ParseFloat(t[1]), ParseFloat(t[2]), ParseFloat(t[3])));
                     break;
                 case "vt":
-                    srcUv.Add(new Vector2(F(t[1]), F(t[2])));
+                    srcUv.Add(new Vector2(ParseFloat(t[1]), ParseFloat(t[2])));
                     break;
                 case "usemtl":
                     // A repeated usemtl name resumes its earlier submesh, so submesh i always
@@ -118,5 +118,5 @@ internal static class ModelLoader
     /// <summary>
     /// Invariant culture so "0.5" parses the same under locales with a comma decimal.
     /// </summary>
-    private static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    private static float ParseFloat(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 }
