@@ -228,13 +228,12 @@ namespace UnityEngine
     {
         private List<int>[] triangles = { };
         public Rendering.IndexFormat indexFormat;
-        public Vector3[] vertices = { }, normals = { };
-        public Vector2[] uv = { };
+        public Vector3[] vertices = { };
         public Bounds bounds;
         public int subMeshCount { get => triangles.Length; set => Array.Resize(ref triangles, value); }
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
-        public void SetNormals(List<Vector3> n) => normals = n.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) => uv = u.ToArray();
+        public void SetNormals(List<Vector3> n) { } // nothing is lit or textured
+        public void SetUVs(int channel, List<Vector2> u) { }
         public void SetTriangles(List<int> t, int submesh) => triangles[submesh] = new(t);
         public int[] GetTriangles(int submesh) => triangles[submesh].ToArray();
 
@@ -254,7 +253,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, object?> properties = new();
-        private readonly HashSet<string> keywords = new();
         public Texture? mainTexture;
         public Color color = Color.white;
         public Material(Shader shader) { }
@@ -262,7 +260,7 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => properties[name] = value;
         public void SetTexture(string name, Texture? value) => properties[name] = value;
         public Color GetColor(string name) => (Color)properties[name]!;
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void EnableKeyword(string keyword) { }
     }
 
     public class MeshFilter : Component { public Mesh? sharedMesh; }
